@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -14,6 +15,7 @@ using Xunit;
 public abstract class GameTest : IDisposable
 {
     protected const float Frame = 1f / 60f;
+    protected static readonly KeyCode[] Keys = { KeyCode.D, KeyCode.F, KeyCode.J, KeyCode.K };
     protected readonly StringWriter log = new StringWriter();
 
     protected GameTest() => Console.SetOut(log);
@@ -34,4 +36,39 @@ public abstract class GameTest : IDisposable
     {
         for (float t = 0; t < seconds; t += Frame) Engine.Step(Frame);
     }
+
+    // Steps frames until the music reaches the given time in ms.
+    protected static void StepTo(float ms)
+    {
+        for (int i = 0; i < 5000 && MusicTime < ms; i++)
+            Engine.Step(Math.Clamp((ms - MusicTime) / 1000f, 0.0005f, Frame));
+    }
+
+    // A tap: the key is down for one frame of no length.
+    protected static void Press(KeyCode key)
+    {
+        Engine.SetKey(key, true);
+        Engine.Step(0f);
+        Engine.SetKey(key, false);
+    }
+
+    protected static GameObject[] Notes() => GameObject.FindGameObjectsWithTag("Note");
+    protected static NoteData Data(GameObject note) => note.GetComponent<NoteJudger>().noteData;
+    protected static GameObject Find(NoteData data) => Notes().FirstOrDefault(note => Data(note) == data);
+
+    // The earliest spawned note that fits, stepping frames until one spawns.
+    protected static NoteData Next(Func<NoteData, bool> fits)
+    {
+        for (int i = 0; i < 3600; i++, Engine.Step(Frame))
+        {
+            var data = Notes().Select(Data).Where(fits).OrderBy(d => d.hittime).FirstOrDefault();
+            if (data != null) return data;
+        }
+        throw new Xunit.Sdk.XunitException("no such note spawned");
+    }
+
+    // The hit effect of a lane.
+    protected static Animator Effect(int lane) => ((Animator[])typeof(AnimationManager)
+        .GetField("coolbombAnimator", BindingFlags.Instance | BindingFlags.NonPublic)
+        .GetValue(UnityEngine.Object.FindObjectOfType<AnimationManager>()))[lane];
 }

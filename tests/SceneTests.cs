@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using FMODUnity;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class SceneTests : GameTest
+{
+    [Fact]
+    public void RestartPlaysGamePlayAgainAndMusicSelectGoesToSongSelect()
+    {
+        Play(3);
+        Run(2f);
+        var first = AudioManager.Instance;
+        Press(KeyCode.Escape);
+        Scenes.Click("Restart");
+        Engine.Step(Frame);
+        Engine.Step(Frame);
+        Assert.True(AudioManager.Instance != first);
+        Assert.InRange(MusicTime, 0f, 20f);
+        RuntimeManager.StudioSystem.getEvent("event:/Songs/Track3", out var song);
+        song.getInstanceList(out var playing);
+        Assert.Single(playing);
+        Press(KeyCode.Escape);
+        Scenes.Click("MusicSelect");
+        Engine.Step(Frame);
+        Assert.NotNull(GameObject.Find("camImage"));
+        Assert.Null(GameObject.Find("NoteManager"));
+    }
+
+    [Fact]
+    public void SongEndGoesToSongSelectOnce()
+    {
+        int loads = 0;
+        Action<Scene, LoadSceneMode> count = (scene, mode) => loads += scene.name == "SongSelect" ? 1 : 0;
+        SceneManager.sceneLoaded += count;
+        try
+        {
+            Play(3);
+            Run(29.5f);
+            Assert.Equal(0, loads);
+            Run(1.5f);
+            Assert.Equal(1, loads);
+            Assert.NotNull(GameObject.Find("camImage"));
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= count;
+        }
+    }
+
+    [Fact]
+    public void CameraFramesShowOnRawImageAndTheLastCarriesOverToSongSelect()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 12345);
+        listener.Start();
+        Task.Run(() =>
+        {
+            using var client = listener.AcceptTcpClient();
+            foreach (var frame in new[] { "frame1.png", "frame2.png" }.Select(f => File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, f))))
+                client.GetStream().Write(BitConverter.GetBytes(frame.Length).Concat(frame).ToArray());
+            client.GetStream().Write(BitConverter.GetBytes(100).Concat(new byte[10]).ToArray()); // cut short
+        });
+        try
+        {
+            Play(3);
+            Assert.Equal(64f, Shown("RawImage").rect.width);
+            Engine.Step(Frame);
+            Assert.Equal(32f, Shown("RawImage").rect.width);
+            Engine.Step(Frame);
+            Assert.Contains("수신 루프 종료됨", log.ToString());
+            SceneManager.LoadScene("SongSelect");
+            Engine.Step(Frame);
+            Assert.Equal(24f, Shown("camImage").rect.height);
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+
+    static Sprite Shown(string target) => GameObject.Find(target).GetComponent<SpriteRenderer>().sprite;
+}
