@@ -83,8 +83,10 @@ public static class Program
 
     static void Main(string[] args)
     {
-        Scenes.Start(args.Length > 0 ? int.Parse(args[0]) : 0,
-            args.Length > 1 ? Enum.Parse<NoteManager.Difficulty>(args[1], true) : NoteManager.Difficulty.Normal);
+        int song = args.Length > 0 ? int.Parse(args[0]) : 0;
+        var difficulty = args.Length > 1 ? Enum.Parse<NoteManager.Difficulty>(args[1], true) : NoteManager.Difficulty.Normal;
+        Console.WriteLine($"▶ GamePlay: song {song}, {difficulty}");
+        Scenes.Start(song, difficulty);
         var lines = new ConcurrentQueue<string>();
         new Thread(() =>
         {
