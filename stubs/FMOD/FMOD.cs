@@ -13,7 +13,7 @@ namespace FMOD
 
 namespace FMOD.Studio
 {
-    public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
+    public enum STOP_MODE { IMMEDIATE }
 
     internal sealed class Event
     {

@@ -342,7 +342,7 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f, 1f);
     }
 
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+    public enum SpriteDrawMode { Simple, Tiled }
 
     public class SpriteRenderer : Component
     {
@@ -400,7 +400,7 @@ namespace UnityEngine.SceneManagement
         public string name { get; internal set; }
     }
 
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public static class SceneManager
     {
