@@ -62,15 +62,17 @@ public class GamePlayButtonManager : MonoBehaviour
             gob.SetActive(false);
         }
 
+        isButtonsEnabled = false;
         // 음악 재생
         yield return new WaitForSecondsRealtime(3f);
-        isButtonsEnabled = false;
         Time.timeScale = 1f;
         AudioManager.Instance.ResumeMusic();
     }
 
     private void EnableButtons()
     {
+        // Escape during the resume countdown pauses again instead of letting it resume.
+        StopAllCoroutines();
         foreach (GameObject gob in buttons)
         {
             gob.SetActive(true);

@@ -12,6 +12,7 @@ public class ImageReceiver_GamePlay : MonoBehaviour
     private TcpClient client;
     private NetworkStream stream;
     private Texture2D currentTexture;
+    private Sprite currentSprite;
     private byte[] sizeBuffer = new byte[4];
     
     private SpriteRenderer spriteRenderer;
@@ -104,17 +105,24 @@ public class ImageReceiver_GamePlay : MonoBehaviour
     {
         while (true)
         {
-            if (stream == null)
+            // Waits a frame while nothing has arrived, since Read would block the main thread that
+            // the coroutine runs on; a closed connection polls as readable and ends the loop below.
+            if (stream == null || !client.Client.Poll(0, SelectMode.SelectRead))
             {
                 yield return null;
+                continue;
             }
 
             try
             {
-                // Read blocks the main thread until data arrives, since the coroutine runs on it.
-                int read = stream.Read(sizeBuffer, 0, 4);
-                // A short read of the header is treated as the end of the stream and stops the
-                // loop for good.
+                int read = 0;
+                while (read < 4)
+                {
+                    int received = stream.Read(sizeBuffer, read, 4 - read);
+                    if (received <= 0) break;
+                    read += received;
+                }
+                // The stream ending before a whole header stops the loop for good.
                 if (read < 4) break;
 
                 int imgSize = System.BitConverter.ToInt32(sizeBuffer, 0);
@@ -131,10 +139,12 @@ public class ImageReceiver_GamePlay : MonoBehaviour
                 // A frame cut off before its full length also ends the loop.
                 if (total != imgSize) break;
 
-                // The previous texture is destroyed before replacing it so a new one per frame
-                // does not pile up.
+                // The previous texture and sprite are destroyed before replacing them so a new one
+                // per frame does not pile up.
                 if (currentTexture != null)
                     Destroy(currentTexture);
+                if (currentSprite != null)
+                    Destroy(currentSprite);
 
                 // Size 2x2 is a placeholder; LoadImage resizes the texture to the decoded image.
                 currentTexture = new Texture2D(2, 2);
@@ -145,6 +155,7 @@ public class ImageReceiver_GamePlay : MonoBehaviour
                         new Rect(0, 0, currentTexture.width, currentTexture.height),
                         new Vector2(0.5f, 0.5f)
                     );
+                    currentSprite = sprite;
 
                     if (spriteRenderer != null)
                     {

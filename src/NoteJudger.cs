@@ -122,6 +122,8 @@ public class NoteJudger : MonoBehaviour
                 else
                 {
                     Debug.Log("Miss!");
+                    // Let go before the end window: the hold is lost and can no longer clear.
+                    isStarted = false;
                 }
             }
         }
@@ -147,6 +149,7 @@ public class NoteJudger : MonoBehaviour
                     Debug.Log("롱노트 종료 실패!");
                     longnoteacc = 2;
                     animationManager.Coolbomb(noteData.lanenum, longnoteacc);
+                    isStarted = false;
                 }
             }
         }

@@ -103,8 +103,13 @@ public class NoteTests : GameTest
     }
 
     [Fact]
-    public void LongNoteHeldPastItsEndFails()
+    public void LongNoteLetGoEarlyOrHeldPastItsEndFails()
     {
+        var early = HoldLongNote(-400f);
+        StepTo(early.endtime + 50f);
+        Assert.NotNull(Find(early));
+        Assert.DoesNotContain("롱노트 종료 성공!", log.ToString());
+        Engine.Quit();
         Assert.NotNull(Find(HoldLongNote(150f)));
         Assert.Contains("롱노트 종료 실패!", log.ToString());
     }

@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using FMODUnity;
 using UnityEngine;
@@ -59,21 +61,29 @@ public class SceneTests : GameTest
     {
         var listener = new TcpListener(IPAddress.Loopback, 12345);
         listener.Start();
+        var resume = new ManualResetEventSlim();
         Task.Run(() =>
         {
             using var client = listener.AcceptTcpClient();
             foreach (var frame in new[] { "frame1.png", "frame2.png" }.Select(f => File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, f))))
+            {
                 client.GetStream().Write(BitConverter.GetBytes(frame.Length).Concat(frame).ToArray());
+                resume.Wait(5000); // the server pauses after each frame
+            }
             client.GetStream().Write(BitConverter.GetBytes(100).Concat(new byte[10]).ToArray()); // cut short
         });
         try
         {
             Play(3);
-            Assert.Equal(64f, Shown("RawImage").rect.width);
-            Engine.Step(Frame);
-            Assert.Equal(32f, Shown("RawImage").rect.width);
-            Engine.Step(Frame);
-            Assert.Contains("수신 루프 종료됨", log.ToString());
+            StepUntil(() => Shown("RawImage")?.rect.width == 64f);
+            var first = Shown("RawImage");
+            var clock = Stopwatch.StartNew();
+            Run(1f);
+            Assert.InRange(clock.ElapsedMilliseconds, 0, 1000); // frames go on while the server pauses
+            resume.Set();
+            StepUntil(() => Shown("RawImage").rect.width == 32f);
+            Assert.True(first == null); // the last frame's sprite is destroyed
+            StepUntil(() => log.ToString().Contains("수신 루프 종료됨"));
             SceneManager.LoadScene("SongSelect");
             Engine.Step(Frame);
             Assert.Equal(24f, Shown("camImage").rect.height);
@@ -85,4 +95,10 @@ public class SceneTests : GameTest
     }
 
     static Sprite Shown(string target) => GameObject.Find(target).GetComponent<SpriteRenderer>().sprite;
+
+    static void StepUntil(Func<bool> done)
+    {
+        for (var clock = Stopwatch.StartNew(); !done() && clock.ElapsedMilliseconds < 5000;) Engine.Step(Frame);
+        Assert.True(done());
+    }
 }

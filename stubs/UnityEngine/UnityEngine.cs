@@ -113,6 +113,8 @@ namespace UnityEngine
             Engine.Resume(c);
             return c;
         }
+
+        public void StopAllCoroutines() => Engine.coroutines.RemoveAll(c => c.owner == this);
     }
 
     public sealed class Coroutine
